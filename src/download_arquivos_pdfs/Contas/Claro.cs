@@ -52,8 +52,7 @@ namespace download_arquivos_pdfs.Contas
             itemExcel = 1;
             elementsExists = false;
             indiceTable = 0;
-            string userName = Environment.UserName;
-            string directPath = @"C:\Users\" + userName + @"\Downloads\";
+            string directPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads") + Path.DirectorySeparatorChar;
             directory = new DirectoryInfo(directPath);
             GC.Collect();
             foreach (DataRow dt in dtBase.Rows)
@@ -80,10 +79,10 @@ namespace download_arquivos_pdfs.Contas
                     {
 
 
-                        driver = new ChromeDriver();
                         loadingScript = "return document.readyState";
                         ChromeOptions chromeOptions = new ChromeOptions();
                         chromeOptions.AddArguments("no-sandbox");
+                        driver = new ChromeDriver(chromeOptions);
 
                         log.txtLog("Item: " + dtBase.Rows.IndexOf(dt) + " | Iniciando a abertura do site da claro | " + DateTime.Now);
 
@@ -333,8 +332,8 @@ namespace download_arquivos_pdfs.Contas
                 File.Delete(directory.ToString() + "CLARO_" + dtaVencimento + ".pdf");
                 Thread.Sleep(2000);
             }
-            File.Move(directory.ToString() + fileReName.ToString(), Path.Combine(directory.ToString(), "CLARO_" + dtaVencimento + ".pdf"));          
-            File.Delete(directory.ToString() + fileReName.ToString());
+            File.Move(fileReName.FullName, Path.Combine(directory.ToString(), "CLARO_" + dtaVencimento + ".pdf"));          
+            File.Delete(fileReName.FullName);
         }
      }
 }

@@ -34,7 +34,7 @@ namespace download_arquivos_pdfs.Contas
             itemExcel = 1;
             elementsExists = false;
             url = @"https://login.vivo.com.br/loginmarca/appmanager/marca/publico?acesso=empresas&_ga=1.215903191.1168325316.1480354519&documento=chaveCnpj&app=legacy#";
-            directory = new DirectoryInfo(@"C:\Users\" + Environment.UserName + @"\Downloads\");
+            directory = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads") + Path.DirectorySeparatorChar);
             GC.Collect();
 
             foreach (DataRow dr in dtBase.Rows)
@@ -65,10 +65,10 @@ namespace download_arquivos_pdfs.Contas
 
                         if (!String.IsNullOrEmpty(unidadeConsumidora) && !String.IsNullOrEmpty(data))
                         {
-                            driver = new ChromeDriver();
                             loadingScript = "return document.readyState";
                             var chromeOptions = new ChromeOptions();
                             chromeOptions.AddArgument("no-sandbox");
+                            driver = new ChromeDriver(chromeOptions);
 
                             log.txtLog("Item: " + itemExcel + " | Iniciando a abertura do site da vivo...| " + DateTime.Now);
                             driver.Manage().Timeouts().PageLoad = new TimeSpan(0, 20, 0);
@@ -379,7 +379,7 @@ namespace download_arquivos_pdfs.Contas
                 Thread.Sleep(2000);
             }
 
-            File.Move(directory.ToString() + fileReName?.ToString(), Path.Combine(directory.ToString(), operadora + dataVencimento + extensao));
+            File.Move(fileReName?.FullName, Path.Combine(directory.ToString(), operadora + dataVencimento + extensao));
         }
     }
 }

@@ -90,9 +90,8 @@ namespace download_arquivos_pdfs.Genericos
 
 
         /// <summary>
-        /// Appends one line per call under the working directory's Documentos folder; the call that
-        /// first creates the file writes nothing, so that entry is dropped. The folder must already
-        /// exist.
+        /// Appends one line per call under the working directory's Documentos folder, creating the
+        /// file on the first call. The folder must already exist.
         /// </summary>
         public void txtLog(string logInfo)
         {
@@ -103,15 +102,7 @@ namespace download_arquivos_pdfs.Genericos
 
                 File.Create(folder + @"\Documentos\LogFile.txt").Close();
             }
-            else
-            {
-                File.AppendAllText(folder + @"\Documentos\LogFile.txt", String.Format("{0}{1}", logInfo, Environment.NewLine));
-             
-
-
-
-
-            }
+            File.AppendAllText(folder + @"\Documentos\LogFile.txt", String.Format("{0}{1}", logInfo, Environment.NewLine));
 
         }
 
