@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using System.Linq;
 using download_arquivos_pdfs.Contas;
 using Xunit;
 
@@ -14,11 +12,10 @@ namespace download_arquivos_pdfs.Tests
         static readonly (string, object)[] Conta = { ("fornecedor_conta", "Claro"), ("login", "11222333000181"), ("senha", "claro123"),
                 ("id_variavel_1", 1), ("coleta", 0), ("data_vencimento", new DateTime(2024, 2, 10)) };
 
-        static string Baixado(string data)
+        static void Baixado(string data)
         {
             string texto = File.ReadAllText(Path.Combine(Planilha.Downloads, "CLARO_" + data.Replace("/", "_") + ".pdf"));
             Assert.Contains("conta 11222333000181 - vencimento " + data, texto);
-            return texto;
         }
 
         [Fact]
