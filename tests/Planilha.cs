@@ -18,14 +18,7 @@ namespace download_arquivos_pdfs.Tests
 
         public static readonly string Downloads = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads")).FullName;
 
-        public static string Log
-        {
-            get
-            {
-                Directory.CreateDirectory("Documentos");
-                return Path.Combine("Documentos", "LogFile.txt");
-            }
-        }
+        public static readonly string Log = Path.Combine(Directory.CreateDirectory("Documentos").Name, "LogFile.txt");
 
         /// <summary>A row with the values of an account, then the test's own values over them.</summary>
         public static Dictionary<string, object> Linha((string, object)[] conta, params (string coluna, object valor)[] valores)
