@@ -1,10 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
 using download_arquivos_pdfs.Genericos;
-using MiniExcelLibs;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
