@@ -42,8 +42,8 @@ public class VivolayoutnovoTest
     {
 
         Utils util = new Utils();
-        // Rows are processed in order and a thrown Selenium exception ends the whole loop, leaving
-        // the current browser open.
+        // Rows are processed in order and a thrown Selenium exception ends the whole loop, after
+        // the current browser is quit.
         foreach (DataRow dataRow in dtBase.Rows)
         {
             string login = dataRow["login"].ToString();
@@ -74,102 +74,110 @@ public class VivolayoutnovoTest
                
                 SetUp();
 
-                driver.Navigate().GoToUrl("https://www.vivo.com.br/para-empresas");
-                driver.Manage().Window.Maximize();
-                WaitForLoad(driver);
-
-                // The landing page may show a full-screen modal; it has to be closed first or it
-                // covers the region selector clicked next.
-                System.Threading.Thread.Sleep(6000); //verifica se exibiu popup
-                if (buscaElemento(By.XPath("//*[contains(@class,'col-xl-6 modal-tela-cheia__right')]")))
+                try
                 {
-                    Thread.Sleep(3000);
-                    driver.FindElement(By.XPath("//*[contains(@title,'Fechar')]")).Click();
-                    Thread.Sleep(3000);
+                    driver.Navigate().GoToUrl("https://www.vivo.com.br/para-empresas");
+                    driver.Manage().Window.Maximize();
+                    WaitForLoad(driver);
 
-                }
-
-                // The first two characters of the consumer unit are treated as the area code;
-                // Substring throws if the value is shorter than two characters, and an unknown
-                // code gives an empty name, so the XPath then matches the first list entry
-                // containing any text.
-                string estadoUf = util.verificaEStadoDoNumero(unidadeConsumidora.Substring(0, 2));
-                driver.FindElement(By.XPath("//*[contains(@class,'main-menu__city-tip hide-mobile')]/a")).Click();
-                WaitForLoad(driver);
-                Thread.Sleep(3000);
-                driver.FindElement(By.XPath(".//*[@class='search__results__list']/li//*[contains(text(),'" + estadoUf + "')]")).Click();
-                WaitForLoad(driver);
-                Thread.Sleep(3000);
-                driver.FindElement(By.LinkText("Login")).Click();
-                driver.FindElement(By.Name("vivo_login_enterprise_username")).Click();
-                driver.FindElement(By.Name("vivo_login_enterprise_username")).SendKeys(login);
-                driver.FindElement(By.CssSelector(".btn-purple:nth-child(3)")).Click();
-                WaitForLoad(driver);
-                Thread.Sleep(3000);
-
-                driver.FindElement(By.Id("email")).Click();
-                driver.FindElement(By.Id("email")).SendKeys(emailVivo);
-                Thread.Sleep(3000);
-                driver.FindElement(By.Id("password")).Click();
-                Thread.Sleep(3000);
-                driver.FindElement(By.Id("password")).SendKeys(senha);
-                Thread.Sleep(3000);
-                driver.FindElement(By.CssSelector(".label")).Click();
-                WaitForLoad(driver);
-
-                Thread.Sleep(12000);
-
-
-                driver.FindElement(By.XPath("//*[contains(text(),'Contas')]")).Click();
-                WaitForLoad(driver);
-                Thread.Sleep(12000);
-
-
-                // A file-download notice may appear over the invoice list and must be dismissed
-                // before the table rows can be clicked.
-                if (buscaElemento(By.XPath("//*[contains(text(),'Download de arquivos')]")))
-                {
-                    Thread.Sleep(3000);
-                    driver.FindElement(By.XPath("//*[contains(@class,'dialog-close dialog-icon')]")).Click();
-                    Thread.Sleep(3000);
-                    driver.FindElement(By.ClassName("mve-alert-message-button-confirm")).Click();
-                    Thread.Sleep(3000);
-
-                }
-
-
-
-
-                // Convert.ToInt16 throws on an empty or non-numeric id_variavel_1; values other
-                // than 1 and 2 log in but download nothing.
-                if (Convert.ToInt16(variavel1) == 2) //login corporativo
-                {
-
-                    System.Threading.Thread.Sleep(6000);
-                    // Passes "sim" so the electronic bill is always requested here; removing
-                    // "00:00:00" leaves a trailing space, which downloadPdfs strips before
-                    // comparing.
-                    downloadPdfs(util, "sim", dataVencimento.Replace("00:00:00", "")); //case para verificar se o cliente tem conta eletronica
-                }
-
-                if (Convert.ToInt16(variavel1) == 1) //login por modalidade
-                {
-                    driver.FindElement(By.XPath("//*[contains(text(),'Vivo Fixo')]")).Click();
-                    Thread.Sleep(3000);
-                    if (buscaElemento(By.Id("linhaA0")))
+                    // The landing page may show a full-screen modal; it has to be closed first or it
+                    // covers the region selector clicked next.
+                    System.Threading.Thread.Sleep(6000); //verifica se exibiu popup
+                    if (buscaElemento(By.XPath("//*[contains(@class,'col-xl-6 modal-tela-cheia__right')]")))
                     {
+                        Thread.Sleep(3000);
+                        driver.FindElement(By.XPath("//*[contains(@title,'Fechar')]")).Click();
+                        Thread.Sleep(3000);
 
-                        Thread.Sleep(12000);
+                    }
 
-                        // The date is compacted, for example "05/03/2024 00:00:00" becomes
-                        // "05/03/2024", so it can be matched inside the row text; the CNPJ has its
-                        // punctuation removed.
-                        downloadByDataLayoutAntigo(dataVencimento.Replace("00:00:00", "").Replace(" ", ""), js, variavel2, cnpj.Replace("/", "").Replace(".", "").Replace("-", ""));
+                    // The first two characters of the consumer unit are treated as the area code;
+                    // Substring throws if the value is shorter than two characters, and an unknown
+                    // code gives an empty name, so the XPath then matches the first list entry
+                    // containing any text.
+                    string estadoUf = util.verificaEStadoDoNumero(unidadeConsumidora.Substring(0, 2));
+                    driver.FindElement(By.XPath("//*[contains(@class,'main-menu__city-tip hide-mobile')]/a")).Click();
+                    WaitForLoad(driver);
+                    Thread.Sleep(3000);
+                    driver.FindElement(By.XPath(".//*[@class='search__results__list']/li//*[contains(text(),'" + estadoUf + "')]")).Click();
+                    WaitForLoad(driver);
+                    Thread.Sleep(3000);
+                    driver.FindElement(By.LinkText("Login")).Click();
+                    driver.FindElement(By.Name("vivo_login_enterprise_username")).Click();
+                    driver.FindElement(By.Name("vivo_login_enterprise_username")).SendKeys(login);
+                    driver.FindElement(By.CssSelector(".btn-purple:nth-child(3)")).Click();
+                    WaitForLoad(driver);
+                    Thread.Sleep(3000);
+
+                    driver.FindElement(By.Id("email")).Click();
+                    driver.FindElement(By.Id("email")).SendKeys(emailVivo);
+                    Thread.Sleep(3000);
+                    driver.FindElement(By.Id("password")).Click();
+                    Thread.Sleep(3000);
+                    driver.FindElement(By.Id("password")).SendKeys(senha);
+                    Thread.Sleep(3000);
+                    driver.FindElement(By.CssSelector(".label")).Click();
+                    WaitForLoad(driver);
+
+                    Thread.Sleep(12000);
+
+
+                    driver.FindElement(By.XPath("//*[contains(text(),'Contas')]")).Click();
+                    WaitForLoad(driver);
+                    Thread.Sleep(12000);
+
+
+                    // A file-download notice may appear over the invoice list and must be dismissed
+                    // before the table rows can be clicked.
+                    if (buscaElemento(By.XPath("//*[contains(text(),'Download de arquivos')]")))
+                    {
+                        Thread.Sleep(3000);
+                        driver.FindElement(By.XPath("//*[contains(@class,'dialog-close dialog-icon')]")).Click();
+                        Thread.Sleep(3000);
+                        driver.FindElement(By.ClassName("mve-alert-message-button-confirm")).Click();
+                        Thread.Sleep(3000);
+
                     }
 
 
 
 
+                    // Convert.ToInt16 throws on an empty or non-numeric id_variavel_1; values other
+                    // than 1 and 2 log in but download nothing.
+                    if (Convert.ToInt16(variavel1) == 2) //login corporativo
+                    {
+
+                        System.Threading.Thread.Sleep(6000);
+                        // Passes "sim" so the electronic bill is always requested here; removing
+                        // "00:00:00" leaves a trailing space, which downloadPdfs strips before
+                        // comparing.
+                        downloadPdfs(util, "sim", dataVencimento.Replace("00:00:00", "")); //case para verificar se o cliente tem conta eletronica
+                    }
+
+                    if (Convert.ToInt16(variavel1) == 1) //login por modalidade
+                    {
+                        driver.FindElement(By.XPath("//*[contains(text(),'Vivo Fixo')]")).Click();
+                        Thread.Sleep(3000);
+                        if (buscaElemento(By.Id("linhaA0")))
+                        {
+
+                            Thread.Sleep(12000);
+
+                            // The date is compacted, for example "05/03/2024 00:00:00" becomes
+                            // "05/03/2024", so it can be matched inside the row text; the CNPJ has its
+                            // punctuation removed.
+                            downloadByDataLayoutAntigo(dataVencimento.Replace("00:00:00", "").Replace(" ", ""), js, variavel2, cnpj.Replace("/", "").Replace(".", "").Replace("-", ""));
+                        }
+
+
+
+
+                    }
+                }
+                catch (Exception)
+                {
+                    TearDown();
+                    throw;
                 }
 
         

@@ -1,7 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using download_arquivos_pdfs.Genericos;
+using OpenQA.Selenium;
 using Xunit;
 
 namespace download_arquivos_pdfs.Tests
@@ -44,6 +46,16 @@ namespace download_arquivos_pdfs.Tests
             Assert.StartsWith("%PDF", File.ReadAllText(Arquivo(nomes[0])));
             Assert.StartsWith("PK", File.ReadAllText(Arquivo(nomes[1])));
             Assert.All(nomes, nome => Assert.Contains("conta 55666777000123 - vencimento 25/03/2024", File.ReadAllText(Arquivo(nome))));
+        }
+
+        [Fact]
+        public void senha_recusada_lanca_e_fecha_o_navegador()
+        {
+            int abertos = Process.GetProcessesByName("chromedriver").Length;
+
+            Assert.ThrowsAny<WebDriverException>(() => new VivolayoutnovoTest().vivolayoutnovo(Planilha.Ler(Planilha.Linha(Conta, ("senha", "senha_errada"), ("id_variavel_1", 2)))));
+
+            Assert.Equal(abertos, Process.GetProcessesByName("chromedriver").Length);
         }
 
         [Fact]

@@ -61,6 +61,7 @@ app.MapPost("/webbow/login/login.do", async (HttpContext c) =>
     return conta == null ? ClaroLogin(true) : Entra(c, conta, "/webbow/downloadPDF/init.do");
 });
 app.MapGet("/webbow/downloadPDF/init.do", (HttpContext c) => Sessao(c) is Conta conta ? Pagina($"""
+    <p>Buscar <input name="busca"></p>
     <form name="downloadPDFForm" method="post" action="/webbow/downloadPDF/download.do"><table>
     <tr><td><input type="image" src="/webbow/images/bot_ok.gif" alt="OK" width="40" height="20"></td>
     <td>Vencimento <select name="billDueDate">{string.Concat(conta.Faturas.Select(f => $"<option>{f.Vencimento}</option>"))}</select></td></tr>
@@ -195,14 +196,15 @@ static IResult Pagina(string corpo) => Results.Content($$"""
 static string Digitos(string texto) => new string((texto ?? "").Where(char.IsDigit).ToArray());
 
 // A one-page PDF whose text names the account and the invoice; the conta eletrônica is that PDF
-// stored in a ZIP.
+// stored in a ZIP. An invoice with an atraso (seconds) is a slow download: its first bytes, then
+// the rest after that wait.
 static IResult Arquivo(Conta conta, Fatura fatura, string tipo)
 {
     string nome = $"{tipo}_{Digitos(conta.Login)}_{fatura.Numero ?? fatura.Vencimento.Replace('/', '-')}";
     byte[] pdf = Pdf($"{tipo} - conta {conta.Login} - vencimento {fatura.Vencimento}{(fatura.Numero == null ? "" : " - fatura " + fatura.Numero)}");
     if (tipo != "conta_eletronica")
     {
-        return Results.File(pdf, "application/pdf", nome + ".pdf");
+        return Enviar(pdf, "application/pdf", nome + ".pdf", fatura.Atraso);
     }
     var zip = new MemoryStream();
     using (var arquivo = new ZipArchive(zip, ZipArchiveMode.Create, true))
@@ -210,8 +212,17 @@ static IResult Arquivo(Conta conta, Fatura fatura, string tipo)
     {
         entrada.Write(pdf);
     }
-    return Results.File(zip.ToArray(), "application/zip", nome + ".zip");
+    return Enviar(zip.ToArray(), "application/zip", nome + ".zip", fatura.Atraso);
 }
+
+static IResult Enviar(byte[] dados, string tipo, string nome, int atraso) => atraso == 0 ? Results.File(dados, tipo, nome)
+    : Results.Stream(async saida =>
+    {
+        await saida.WriteAsync(dados.AsMemory(0, 10));
+        await saida.FlushAsync();
+        await Task.Delay(TimeSpan.FromSeconds(atraso));
+        await saida.WriteAsync(dados.AsMemory(10));
+    }, tipo, nome);
 
 static byte[] Pdf(string texto)
 {
@@ -262,4 +273,5 @@ class Fatura
     public string Vencimento { get; set; }
     public string Situacao { get; set; }
     public string Valor { get; set; }
+    public int Atraso { get; set; }
 }

@@ -39,6 +39,7 @@ namespace download_arquivos_pdfs.Contas
 
         public DirectoryInfo directory;
         public FileInfo fileReName;
+        public DateTime inicioDownload;
         public String data;
         public String dtaInit;
         String dtaFim;
@@ -84,55 +85,64 @@ namespace download_arquivos_pdfs.Contas
                         chromeOptions.AddArguments("no-sandbox");
                         driver = new ChromeDriver(chromeOptions);
 
-                        log.txtLog("Item: " + dtBase.Rows.IndexOf(dt) + " | Iniciando a abertura do site da claro | " + DateTime.Now);
-
-                        driver.Navigate().GoToUrl("https://contaonline.claro.com.br/webbow/login/initPJ_oqe.do");
-                        driver.Manage().Window.Maximize();
-                        driver.Manage().Timeouts().PageLoad = TimeSpan.FromMinutes(5);
-                        GC.Collect();
-                        IJavaScriptExecutor js = (IJavaScriptExecutor)driver;
-                        WaitForLoad(driver);
-                        log.txtLog("Item: " + dtBase.Rows.IndexOf(dt) + " | Abertura realizada com sucesso | " + DateTime.Now);
-                        Thread.Sleep(2000);
-                        //Login
-                        driver.FindElement(By.Name("userVO.loginCode")).SendKeys(user); //Login
-                        Thread.Sleep(2000);
-                        driver.FindElement(By.Name("userVO.password")).SendKeys(passwd);//Senha
-                        Thread.Sleep(2000);
-                        driver.FindElement(By.ClassName("GifButtonPtr")).Click();//Logar
-                        Thread.Sleep(2000);
-
-                        if (buscaElemento(By.Id("tbMainError")))
+                        try
                         {
-                            throw new ArgumentException("Item: " + dtBase.Rows.IndexOf(dt) + " | Erro ao reliazar o login. Verifique se os dados estão corretos.");
+                            log.txtLog("Item: " + dtBase.Rows.IndexOf(dt) + " | Iniciando a abertura do site da claro | " + DateTime.Now);
+
+                            driver.Navigate().GoToUrl("https://contaonline.claro.com.br/webbow/login/initPJ_oqe.do");
+                            driver.Manage().Window.Maximize();
+                            driver.Manage().Timeouts().PageLoad = TimeSpan.FromMinutes(5);
+                            GC.Collect();
+                            IJavaScriptExecutor js = (IJavaScriptExecutor)driver;
+                            WaitForLoad(driver);
+                            log.txtLog("Item: " + dtBase.Rows.IndexOf(dt) + " | Abertura realizada com sucesso | " + DateTime.Now);
+                            Thread.Sleep(2000);
+                            //Login
+                            driver.FindElement(By.Name("userVO.loginCode")).SendKeys(user); //Login
+                            Thread.Sleep(2000);
+                            driver.FindElement(By.Name("userVO.password")).SendKeys(passwd);//Senha
+                            Thread.Sleep(2000);
+                            driver.FindElement(By.ClassName("GifButtonPtr")).Click();//Logar
+                            Thread.Sleep(2000);
+
+                            if (buscaElemento(By.Id("tbMainError")))
+                            {
+                                throw new ArgumentException("Item: " + dtBase.Rows.IndexOf(dt) + " | Erro ao reliazar o login. Verifique se os dados estão corretos.");
+                            }
+
+                            GC.Collect();
+
+                            WaitForLoad(driver);
+                            //Abre nova aba
+                            driver.FindElement(By.CssSelector("body")).SendKeys(Keys.Control + "t");
+                            driver.SwitchTo().Window(driver.WindowHandles.Last());
+
+                            //Seleciona a aba desejada
+                            driver.Navigate().GoToUrl("https://contaonline.claro.com.br/webbow/downloadPDF/init.do");
+                            driver.Manage().Timeouts().PageLoad = TimeSpan.FromMinutes(5);
+
+                            if (Convert.ToInt16(tpConsulta) == 0)
+                            {
+                                downloadPDF(log, driver, dtBase.Rows.IndexOf(dt), data.Replace(" 00:00:00",""), user.Replace(@"/", "").Replace(".", "").Replace("-", ""));
+                            }
+
+                            if (Convert.ToInt16(tpConsulta) == 1)
+                            {
+                                downloadPDFMassa(log, driver, Convert.ToDateTime(dtaInit), Convert.ToDateTime(dtaFim), dtBase.Rows.IndexOf(dt), user.Replace(@"/", "").Replace(".", "").Replace("-", ""));
+                            }
+
+                            GC.Collect();
+                            Thread.Sleep(4000);
+                            driver.FindElement(By.ClassName("linkSair")).Click();
+
+                            Thread.Sleep(3000);
                         }
-
-                        GC.Collect();
-
-                        WaitForLoad(driver);
-                        //Abre nova aba
-                        driver.FindElement(By.CssSelector("body")).SendKeys(Keys.Control + "t");
-                        driver.SwitchTo().Window(driver.WindowHandles.Last());
-
-                        //Seleciona a aba desejada
-                        driver.Navigate().GoToUrl("https://contaonline.claro.com.br/webbow/downloadPDF/init.do");
-                        driver.Manage().Timeouts().PageLoad = TimeSpan.FromMinutes(5);
-
-                        if (Convert.ToInt16(tpConsulta) == 0)
+                        catch (Exception)
                         {
-                            downloadPDF(log, driver, dtBase.Rows.IndexOf(dt), data.Replace(" 00:00:00",""));
+                            //fecha o navegador antes de repassar o erro
+                            driver.Quit();
+                            throw;
                         }
-
-                        if (Convert.ToInt16(tpConsulta) == 1)
-                        {
-                            downloadPDFMassa(log, driver, Convert.ToDateTime(dtaInit), Convert.ToDateTime(dtaFim), dtBase.Rows.IndexOf(dt));
-                        }
-
-                        GC.Collect();
-                        Thread.Sleep(4000);
-                        driver.FindElement(By.ClassName("linkSair")).Click();
-
-                        Thread.Sleep(3000);
                         driver.Quit();
                         dt["Status processo"] = "Processo concluido com sucesso";
                         log.txtLog("Item: " + dtBase.Rows.IndexOf(dt) + " | Processo concluido com sucesso | " + DateTime.Now);
@@ -154,7 +164,7 @@ namespace download_arquivos_pdfs.Contas
         
 
 
-        public void downloadPDF(Utils log, IWebDriver driver, int itemDt, String dataDownload)
+        public void downloadPDF(Utils log, IWebDriver driver, int itemDt, String dataDownload, String cnpjCliente)
         {
             WaitForLoad(driver);
             //Lista para as opções do Drop Down
@@ -195,10 +205,11 @@ namespace download_arquivos_pdfs.Contas
                             if (itemTr.GetAttribute("innerHTML").Contains("/webbow/images/bot_ok.gif"))
                             {
                                 Thread.Sleep(2000);
-                                driver.FindElement(By.TagName("input")).Click();
+                                inicioDownload = DateTime.Now;
+                                itemTr.FindElement(By.TagName("input")).Click();
                                 Thread.Sleep(8000);
                                 log.txtLog("Item: " + itemDt + " | Download realizado com sucesso | " + DateTime.Now);
-                                renameRecentFile(dataDownload.Replace("/", "_"));
+                                renameRecentFile(cnpjCliente, dataDownload.Replace("/", "_"));
                                 break;
                             }
                         }
@@ -212,13 +223,15 @@ namespace download_arquivos_pdfs.Contas
 
         }
 
-        public void downloadPDFMassa(Utils log, IWebDriver driver, DateTime dataInicio, DateTime dataFim, int itemDt)
+        public void downloadPDFMassa(Utils log, IWebDriver driver, DateTime dataInicio, DateTime dataFim, int itemDt, String cnpjCliente)
         {
 
             List<DateTime> auxLista = new List<DateTime>();
+            int mes = 0;
             if (dataInicio <= dataFim)
             {
-            for (DateTime d = dataInicio; d <= dataFim; d = d.AddMonths(1))
+            //cada mês parte da data inicial, para um dia 29, 30 ou 31 não ficar reduzido depois de um mês curto
+            for (DateTime d = dataInicio; d <= dataFim; d = dataInicio.AddMonths(++mes))
             {
                     String dtFormat = d.ToString("dd/MM/yyyy");
 
@@ -262,10 +275,11 @@ namespace download_arquivos_pdfs.Contas
                                     if (itemTr.GetAttribute("innerHTML").Contains("/webbow/images/bot_ok.gif"))
                                     {
                                         Thread.Sleep(2000);
-                                        driver.FindElement(By.TagName("input")).Click();
+                                        inicioDownload = DateTime.Now;
+                                        itemTr.FindElement(By.TagName("input")).Click();
                                         Thread.Sleep(8000);
                                         log.txtLog("Item: " + itemDt + " | Download realizado com sucesso | " + DateTime.Now);
-                                        renameRecentFile(dtFormat.Replace("/", "_"));
+                                        renameRecentFile(cnpjCliente, dtFormat.Replace("/", "_"));
                                         break;
                                     }
                                 }
@@ -323,16 +337,16 @@ namespace download_arquivos_pdfs.Contas
 
 
 
-        //renomear arquivo pdf da operadora claro
-        public void renameRecentFile(String dtaVencimento)
+        //renomear arquivo pdf da operadora claro, quando termina o download iniciado em inicioDownload (enquanto baixa, o Chrome grava um .crdownload)
+        public void renameRecentFile(String cnpj, String dtaVencimento)
         {
-            fileReName = directory.GetFiles().OrderByDescending(f => f.LastWriteTime).First();
-            if (File.Exists(directory.ToString() + "CLARO_" + dtaVencimento + ".pdf"))
+            new WebDriverWait(driver, TimeSpan.FromMinutes(5)).Until(d => (fileReName = directory.GetFiles().OrderByDescending(f => f.LastWriteTime).FirstOrDefault(f => f.LastWriteTime >= inicioDownload && f.Extension != ".crdownload")) != null);
+            if (File.Exists(directory.ToString() + "CLARO_" + cnpj + "_" + dtaVencimento + ".pdf"))
             {
-                File.Delete(directory.ToString() + "CLARO_" + dtaVencimento + ".pdf");
+                File.Delete(directory.ToString() + "CLARO_" + cnpj + "_" + dtaVencimento + ".pdf");
                 Thread.Sleep(2000);
             }
-            File.Move(fileReName.FullName, Path.Combine(directory.ToString(), "CLARO_" + dtaVencimento + ".pdf"));          
+            File.Move(fileReName.FullName, Path.Combine(directory.ToString(), "CLARO_" + cnpj + "_" + dtaVencimento + ".pdf"));          
             File.Delete(fileReName.FullName);
         }
      }

@@ -20,6 +20,7 @@ namespace download_arquivos_pdfs.Contas
         public IWebDriver driver;
         public DirectoryInfo directory;
         public FileInfo fileReName;
+        public DateTime inicioDownload;
         public Utils log;
         public string newUrl;
         public string data;
@@ -209,6 +210,8 @@ namespace download_arquivos_pdfs.Contas
                 }
                 catch (Exception ex)
                 {
+                    //fecha o navegador que o erro deixou aberto
+                    driver?.Quit();
                     log.txtLog("Item: Ops ocorreu um erro durante o download.. | " + ex.Message.ToString() + " " + DateTime.Now);
                     GC.Collect();
                 }
@@ -238,6 +241,7 @@ namespace download_arquivos_pdfs.Contas
                             js.ExecuteScript("showMenu('" + indiceTable + "')");
                             Thread.Sleep(4000);
 
+                            inicioDownload = DateTime.Now;
                             driver.FindElement(By.Id("downloadFatura" + indiceTable + "")).Click();
                             Thread.Sleep(8000);
                             renameRecentFile("VIVO_", cnpjCliente, data.Replace("/", "_"), ".pdf");
@@ -248,6 +252,7 @@ namespace download_arquivos_pdfs.Contas
 
                             if (contaEletronica.Trim().ToUpper().Equals("SIM"))
                             {
+                                inicioDownload = DateTime.Now;
                                 driver.FindElement(By.Id("downloadContaEletronica" + indiceTable + "")).Click();
                                 Thread.Sleep(8000);
                                 renameRecentFile("VIVO_", cnpjCliente, data.Replace("/", "_"), ".ZIP");
@@ -275,11 +280,14 @@ namespace download_arquivos_pdfs.Contas
             linhas = resultadoConsultaTable.FindElements(By.TagName("tr")).Count;
             linhas = ((linhas / 2)-2);
 
-            if (dataInicio < dataFim)
+            if (dataInicio <= dataFim)
             {
                 List<DateTime> meses = new List<DateTime>();
-                for (DateTime dt = dataInicio; dt <= dataFim; dt = dt.AddMonths(1))
+                int mes = 0;
+                //cada mês parte da data inicial, para um dia 29, 30 ou 31 não ficar reduzido depois de um mês curto
+                for (DateTime dt = dataInicio; dt <= dataFim; dt = dataInicio.AddMonths(++mes))
                 {
+                    encontrou = false;
                     for (int linha = 1; linha <= linhas; linha++)
                     {
                         chave = 0;
@@ -309,11 +317,18 @@ namespace download_arquivos_pdfs.Contas
                             break;
                         }
                     }
+
+                    //mês sem fatura na lista: nada a baixar
+                    if (!encontrou)
+                    {
+                        continue;
+                    }
                                     
                     Thread.Sleep(2000);
                     js.ExecuteScript("showMenu('" + chave + "')");
                     Thread.Sleep(4000);
 
+                    inicioDownload = DateTime.Now;
                     driver.FindElement(By.Id("downloadFatura" + chave + "")).Click();
                     Thread.Sleep(6000);
                     renameRecentFile("VIVO_", cnpjCliente, data_busca.Replace("/", "_"), ".pdf");
@@ -324,6 +339,7 @@ namespace download_arquivos_pdfs.Contas
 
                     if (contaEletronica.Trim().ToUpper().Equals("SIM"))
                     {
+                        inicioDownload = DateTime.Now;
                         driver.FindElement(By.Id("downloadContaEletronica" + chave + "")).Click();
                         Thread.Sleep(6000);
                         renameRecentFile("VIVO_", cnpjCliente, data_busca.Replace("/", "_"), ".ZIP");
@@ -369,17 +385,18 @@ namespace download_arquivos_pdfs.Contas
             wait.Until(wd => js.ExecuteScript("return document.readyState").ToString() == "complete");
         }
 
+        //renomeia o arquivo quando termina o download iniciado em inicioDownload (enquanto baixa, o Chrome grava um .crdownload)
         public void renameRecentFile(string operadora, string cnpj, string dataVencimento, string extensao)
         {
-            fileReName = directory.GetFiles().OrderByDescending(f => f.LastWriteTime).First();
+            new WebDriverWait(driver, TimeSpan.FromMinutes(5)).Until(d => (fileReName = directory.GetFiles().OrderByDescending(f => f.LastWriteTime).FirstOrDefault(f => f.LastWriteTime >= inicioDownload && f.Extension != ".crdownload")) != null);
 
-            if (File.Exists(directory.ToString() + operadora + dataVencimento + extensao))
+            if (File.Exists(directory.ToString() + operadora + cnpj + "_" + dataVencimento + extensao))
             {
-                File.Delete(directory.ToString() + operadora + dataVencimento + extensao);
+                File.Delete(directory.ToString() + operadora + cnpj + "_" + dataVencimento + extensao);
                 Thread.Sleep(2000);
             }
 
-            File.Move(fileReName?.FullName, Path.Combine(directory.ToString(), operadora + dataVencimento + extensao));
+            File.Move(fileReName?.FullName, Path.Combine(directory.ToString(), operadora + cnpj + "_" + dataVencimento + extensao));
         }
     }
 }

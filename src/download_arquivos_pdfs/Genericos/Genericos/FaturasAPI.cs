@@ -11,7 +11,7 @@ namespace download_arquivos_pdfs.Genericos.Genericos
 
         public string folder;
         /// <summary>
-        /// Sends a fixed form-encoded POST to a public test endpoint; the response is never read.
+        /// Sends a fixed form-encoded POST to a public test endpoint and closes the response unread.
         /// </summary>
         public static void EnviaRequisicaoPOST()
         {
@@ -33,6 +33,8 @@ namespace download_arquivos_pdfs.Genericos.Genericos
                 requestStream.Write(dataStreamPost, 0, dataStreamPost.Length);
                 requestStream.Close();
             }
+
+            webRequestPost.GetResponse().Close();
 
             
            
