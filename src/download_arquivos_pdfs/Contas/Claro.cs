@@ -121,14 +121,15 @@ namespace download_arquivos_pdfs.Contas
                             driver.Navigate().GoToUrl("https://contaonline.claro.com.br/webbow/downloadPDF/init.do");
                             driver.Manage().Timeouts().PageLoad = TimeSpan.FromMinutes(5);
 
+                            String cnpjCliente = user.Replace(@"/", "").Replace(".", "").Replace("-", "");
                             if (Convert.ToInt16(tpConsulta) == 0)
                             {
-                                downloadPDF(log, driver, dtBase.Rows.IndexOf(dt), data.Replace(" 00:00:00",""), user.Replace(@"/", "").Replace(".", "").Replace("-", ""));
+                                downloadPDF(log, driver, dtBase.Rows.IndexOf(dt), data.Replace(" 00:00:00",""), cnpjCliente);
                             }
 
                             if (Convert.ToInt16(tpConsulta) == 1)
                             {
-                                downloadPDFMassa(log, driver, Convert.ToDateTime(dtaInit), Convert.ToDateTime(dtaFim), dtBase.Rows.IndexOf(dt), user.Replace(@"/", "").Replace(".", "").Replace("-", ""));
+                                downloadPDFMassa(log, driver, Convert.ToDateTime(dtaInit), Convert.ToDateTime(dtaFim), dtBase.Rows.IndexOf(dt), cnpjCliente);
                             }
 
                             GC.Collect();
