@@ -67,7 +67,7 @@ public class VivolayoutnovoTest
             // lowercase "sim", and whose process status is not the success text are processed, so
             // finished rows are skipped on a rerun.
             if (fornecedorConta.ToUpper().Contains("VIVO") &&       
-                dataRow["layout_vivo_novo"].ToString().Equals("sim") &&
+                layoutNovo.Equals("sim") &&
                 !dataRow["Status processo"].ToString().Equals("Processo concluido com sucesso")
             )
             {
@@ -214,7 +214,6 @@ public class VivolayoutnovoTest
 
             log.txtLog(item.Text);
 
-            len = 0;
             v = item.FindElement(By.XPath(".//*[@class='invoice-table__td--payment-date']/div")).Text;
 
             // Only cells holding a full dd/mm/yyyy date (exactly two slashes) are parsed; other
@@ -378,11 +377,9 @@ public class VivolayoutnovoTest
     /// </summary>
     public bool buscaElemento(By by)
     {
-        bool ret = false;
         try
         {
-            ret = driver.FindElement(by).Displayed;
-            return ret;
+            return driver.FindElement(by).Displayed;
         }
         catch (Exception)
         {

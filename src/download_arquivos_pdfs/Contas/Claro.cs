@@ -65,12 +65,11 @@ namespace download_arquivos_pdfs.Contas
                 String tpConsulta = dt["coleta"].ToString();
                 dtaInit = dt["coleta_inicio"].ToString();
                 dtaFim = dt["coleta_fim"].ToString();
-                String pastaServ = dt["pasta_ftp"].ToString();
                 String statusA = dt["status"].ToString();
                 String orgMapa = dt["id_variavel_2"].ToString();
                 String fornecedor = dt["fornecedor_conta"].ToString();
 
-                this.pastaServ = pastaServ;
+                pastaServ = dt["pasta_ftp"].ToString();
                 GC.Collect();
                 
                  
@@ -93,7 +92,6 @@ namespace download_arquivos_pdfs.Contas
                             driver.Manage().Window.Maximize();
                             driver.Manage().Timeouts().PageLoad = TimeSpan.FromMinutes(5);
                             GC.Collect();
-                            IJavaScriptExecutor js = (IJavaScriptExecutor)driver;
                             WaitForLoad(driver);
                             log.txtLog("Item: " + dtBase.Rows.IndexOf(dt) + " | Abertura realizada com sucesso | " + DateTime.Now);
                             Thread.Sleep(2000);
@@ -227,7 +225,6 @@ namespace download_arquivos_pdfs.Contas
         public void downloadPDFMassa(Utils log, IWebDriver driver, DateTime dataInicio, DateTime dataFim, int itemDt, String cnpjCliente)
         {
 
-            List<DateTime> auxLista = new List<DateTime>();
             int mes = 0;
             if (dataInicio <= dataFim)
             {

@@ -43,25 +43,21 @@ namespace download_arquivos_pdfs.Contas
                 try
                 {
                     string login = dr["login"].ToString();
-                    string login2 = dr["login"].ToString();
                     string unidadeConsumidora = dr["unidade_consumidora"].ToString();
                     string senha = dr["senha"].ToString();
-                    data = dr["data_vencimento"].ToString();
                     data = dr["data_vencimento"].ToString();
                     string idVariavel1 = dr["id_variavel_1"].ToString();
                     string coleta = dr["coleta"].ToString();
                     dtaInit = dr["coleta_inicio"].ToString();
                     dtaFim = dr["coleta_fim"].ToString();
-                    string pastaServ = dr["pasta_ftp"].ToString();
                     string statusAnalise = dr["status"].ToString();
                     string idVariavel2 = dr["id_variavel_2"].ToString();
                     string nomeOperadora = dr["fornecedor_conta"].ToString();
-                    this.pastaServ = pastaServ;
+                    pastaServ = dr["pasta_ftp"].ToString();
                     GC.Collect();
 
                     if (nomeOperadora.ToUpper().Contains("VIVO") && !dr["Status processo"].ToString().Equals("Processo concluido com sucesso"))
                     {
-                        newUrl = string.Empty;
                         newUrl = url.Replace("chaveCnpj", login.Replace(@"/", "").Replace(".", "").Replace("-", ""));
 
                         if (!String.IsNullOrEmpty(unidadeConsumidora) && !String.IsNullOrEmpty(data))
@@ -179,12 +175,12 @@ namespace download_arquivos_pdfs.Contas
 
                                 if (Convert.ToInt16(coleta) == 0)
                                 {                                    
-                                    downloadByData(driver, data.Replace("00:00:00", ""), js, idVariavel2, login2.Replace(@"/", "").Replace(".", "").Replace("-", ""));
+                                    downloadByData(driver, data.Replace("00:00:00", ""), js, idVariavel2, login.Replace(@"/", "").Replace(".", "").Replace("-", ""));
                                 }
 
                                 if (Convert.ToInt16(coleta) == 1)
                                 {                                  
-                                    downloadTotalPdfs(driver, js, Convert.ToDateTime(dtaInit.Replace("00:00:00", "")), Convert.ToDateTime(dtaFim.Replace("00:00:00", "")), idVariavel2, login2.Replace(@"/", "").Replace(".", "").Replace("-", ""));
+                                    downloadTotalPdfs(driver, js, Convert.ToDateTime(dtaInit.Replace("00:00:00", "")), Convert.ToDateTime(dtaFim.Replace("00:00:00", "")), idVariavel2, login.Replace(@"/", "").Replace(".", "").Replace("-", ""));
                                 }
 
                                 Thread.Sleep(2000);
@@ -276,13 +272,11 @@ namespace download_arquivos_pdfs.Contas
             int linhas;
             bool encontrou=false;
             IWebElement resultadoConsultaTable = driver.FindElement(By.TagName("table"));
-            IList<IWebElement> rows = resultadoConsultaTable.FindElements(By.TagName("tr"));
             linhas = resultadoConsultaTable.FindElements(By.TagName("tr")).Count;
             linhas = ((linhas / 2)-2);
 
             if (dataInicio <= dataFim)
             {
-                List<DateTime> meses = new List<DateTime>();
                 int mes = 0;
                 //cada mês parte da data inicial, para um dia 29, 30 ou 31 não ficar reduzido depois de um mês curto
                 for (DateTime dt = dataInicio; dt <= dataFim; dt = dataInicio.AddMonths(++mes))
