@@ -218,7 +218,7 @@ public class VivolayoutnovoTest
 
             // Only cells holding a full dd/mm/yyyy date (exactly two slashes) are parsed; other
             // texts would make Convert.ToDateTime throw.
-            len = v.ToString().Count(c => c == '/');
+            len = v.Count(c => c == '/');
 
             if (len == 2)
             {
@@ -239,9 +239,9 @@ public class VivolayoutnovoTest
                         {
 
 
-                            driver.FindElement(By.XPath(".//*[@class='invoice-table__table w-100']/tbody/tr["+x.ToString()+"]/td[6]")).Click();
+                            driver.FindElement(By.XPath(".//*[@class='invoice-table__table w-100']/tbody/tr["+x+"]/td[6]")).Click();
                             Thread.Sleep(3000);
-                            driver.FindElement(By.XPath(".//*[@class='invoice-table__table w-100']/tbody/tr["+x.ToString()+"]/ td[6]//*[contains(text(),'Boleto')]")).Click();
+                            driver.FindElement(By.XPath(".//*[@class='invoice-table__table w-100']/tbody/tr["+x+"]/ td[6]//*[contains(text(),'Boleto')]")).Click();
 
                             // Busy-waits with no timeout until the download dialog disappears; if
                             // it never closes, the run hangs here.
@@ -254,9 +254,9 @@ public class VivolayoutnovoTest
                             Thread.Sleep(3000);
                             // The options menu is reopened before each further download because
                             // choosing an item closes it.
-                            driver.FindElement(By.XPath(".//*[@class='invoice-table__table w-100']/tbody/tr["+x.ToString()+"]/td[6]/div/div/div/div//*[contains(text(),'Baixar')]")).Click();
+                            driver.FindElement(By.XPath(".//*[@class='invoice-table__table w-100']/tbody/tr["+x+"]/td[6]/div/div/div/div//*[contains(text(),'Baixar')]")).Click();
                             Thread.Sleep(3000);
-                            driver.FindElement(By.XPath(".//*[@class='invoice-table__table w-100']/tbody/tr["+x.ToString()+"]/ td[6]//*[contains(text(),'Detalhada')]")).Click();
+                            driver.FindElement(By.XPath(".//*[@class='invoice-table__table w-100']/tbody/tr["+x+"]/ td[6]//*[contains(text(),'Detalhada')]")).Click();
 
 
                             while (buscaElemento(By.ClassName("dialog")))
@@ -269,9 +269,9 @@ public class VivolayoutnovoTest
                             if (contaEletronica.Trim().ToUpper().Equals("SIM"))
                             {
 
-                                driver.FindElement(By.XPath(".//*[@class='invoice-table__table w-100']/tbody/tr["+x.ToString()+"]/td[6]/div/div/div/div//*[contains(text(),'Baixar')]")).Click();
+                                driver.FindElement(By.XPath(".//*[@class='invoice-table__table w-100']/tbody/tr["+x+"]/td[6]/div/div/div/div//*[contains(text(),'Baixar')]")).Click();
                                 Thread.Sleep(3000);
-                                driver.FindElement(By.XPath(".//*[@class='invoice-table__table w-100']/tbody/tr["+x.ToString()+"]/ td[6]//*[contains(text(),'eletrônica')]")).Click();
+                                driver.FindElement(By.XPath(".//*[@class='invoice-table__table w-100']/tbody/tr["+x+"]/ td[6]//*[contains(text(),'eletrônica')]")).Click();
 
                                 while (buscaElemento(By.ClassName("dialog")))
                                 {
@@ -396,7 +396,7 @@ public class VivolayoutnovoTest
     public string extractData(string texto)
     {
         var dd = texto.Split(' ');
-        var data = dd[1].Replace(' ', ' ').Trim();
+        var data = dd[1].Trim();
         return data;
     }
 

@@ -179,7 +179,7 @@ namespace download_arquivos_pdfs.Contas
 
                 if (item.Text.Contains(dataDownload))
                 {
-                    selectOption = item.Text.ToString();
+                    selectOption = item.Text;
                     break;
                 }     
             }
@@ -247,7 +247,7 @@ namespace download_arquivos_pdfs.Contas
 
                         if (item.Text.Contains(dtFormat))
                         {
-                            selectOption = item.Text.ToString();
+                            selectOption = item.Text;
                             break;
                         }
                     }

@@ -208,7 +208,7 @@ namespace download_arquivos_pdfs.Contas
                 {
                     //fecha o navegador que o erro deixou aberto
                     driver?.Quit();
-                    log.txtLog("Item: Ops ocorreu um erro durante o download.. | " + ex.Message.ToString() + " " + DateTime.Now);
+                    log.txtLog("Item: Ops ocorreu um erro durante o download.. | " + ex.Message + " " + DateTime.Now);
                     GC.Collect();
                 }
                 itemExcel++;
@@ -238,7 +238,7 @@ namespace download_arquivos_pdfs.Contas
                             Thread.Sleep(4000);
 
                             inicioDownload = DateTime.Now;
-                            driver.FindElement(By.Id("downloadFatura" + indiceTable + "")).Click();
+                            driver.FindElement(By.Id("downloadFatura" + indiceTable)).Click();
                             Thread.Sleep(8000);
                             renameRecentFile("VIVO_", cnpjCliente, data.Replace("/", "_"), ".pdf");
                             Thread.Sleep(4000);
@@ -249,7 +249,7 @@ namespace download_arquivos_pdfs.Contas
                             if (contaEletronica.Trim().ToUpper().Equals("SIM"))
                             {
                                 inicioDownload = DateTime.Now;
-                                driver.FindElement(By.Id("downloadContaEletronica" + indiceTable + "")).Click();
+                                driver.FindElement(By.Id("downloadContaEletronica" + indiceTable)).Click();
                                 Thread.Sleep(8000);
                                 renameRecentFile("VIVO_", cnpjCliente, data.Replace("/", "_"), ".ZIP");
                                 Thread.Sleep(4000);
@@ -289,9 +289,9 @@ namespace download_arquivos_pdfs.Contas
                         {
                             if (row.Text != "")
                             {
-                                if (!(row.Text.ToString().Contains("Mês") && row.Text.ToString().Contains("Vencimento") && row.Text.ToString().Contains("Situação")) || !row.Text.ToString().Contains("Valor"))
+                                if (!(row.Text.Contains("Mês") && row.Text.Contains("Vencimento") && row.Text.Contains("Situação")) || !row.Text.Contains("Valor"))
                             {
-                                    int counthifen = row.Text.ToString().Count(x => x == '/');
+                                    int counthifen = row.Text.Count(x => x == '/');
                                     if (counthifen == 3)
                                     {
                                         data_busca = extractData(row.Text);
@@ -323,7 +323,7 @@ namespace download_arquivos_pdfs.Contas
                     Thread.Sleep(4000);
 
                     inicioDownload = DateTime.Now;
-                    driver.FindElement(By.Id("downloadFatura" + chave + "")).Click();
+                    driver.FindElement(By.Id("downloadFatura" + chave)).Click();
                     Thread.Sleep(6000);
                     renameRecentFile("VIVO_", cnpjCliente, data_busca.Replace("/", "_"), ".pdf");
                     Thread.Sleep(4000);
@@ -334,7 +334,7 @@ namespace download_arquivos_pdfs.Contas
                     if (contaEletronica.Trim().ToUpper().Equals("SIM"))
                     {
                         inicioDownload = DateTime.Now;
-                        driver.FindElement(By.Id("downloadContaEletronica" + chave + "")).Click();
+                        driver.FindElement(By.Id("downloadContaEletronica" + chave)).Click();
                         Thread.Sleep(6000);
                         renameRecentFile("VIVO_", cnpjCliente, data_busca.Replace("/", "_"), ".ZIP");
                         Thread.Sleep(4000);
@@ -349,7 +349,7 @@ namespace download_arquivos_pdfs.Contas
         public string extractData(string texto)
         {
             string[] countTexto = texto.Split(' ');
-            string tts = countTexto[1].ToString().Replace(' ',' ').Trim();
+            string tts = countTexto[1].Trim();
             return tts;
         }      
 
