@@ -206,32 +206,32 @@ public class VivolayoutnovoTest
         listaItensPdfAtrasadas = driver.FindElement(By.TagName("tbody"));
         itensPdfAtrasadas = listaItensPdfAtrasadas.FindElements(By.TagName("tr"));
         Thread.Sleep(2000);
-        int len;
-        string v;
+        int countBarras;
+        string dataPagamento;
 
         foreach (var item in itensPdfAtrasadas)
         {
 
             log.txtLog(item.Text);
 
-            v = item.FindElement(By.XPath(".//*[@class='invoice-table__td--payment-date']/div")).Text;
+            dataPagamento = item.FindElement(By.XPath(".//*[@class='invoice-table__td--payment-date']/div")).Text;
 
             // Only cells holding a full dd/mm/yyyy date (exactly two slashes) are parsed; other
             // texts would make Convert.ToDateTime throw.
-            len = v.Count(c => c == '/');
+            countBarras = dataPagamento.Count(c => c == '/');
 
-            if (len == 2)
+            if (countBarras == 2)
             {
 
 
                 // Parsing uses the current culture, so dates are read as day/month only under a
                 // culture that orders them that way.
-                if (Convert.ToDateTime(dataExtracao.Replace(" ", "")).CompareTo(Convert.ToDateTime(v)) <= 0) //verifica se a data do banco é MENOR OU IGUAL a data de vencimento da fatura.
+                if (Convert.ToDateTime(dataExtracao.Replace(" ", "")).CompareTo(Convert.ToDateTime(dataPagamento)) <= 0) //verifica se a data do banco é MENOR OU IGUAL a data de vencimento da fatura.
                 {
 
                     // The exact string match is what decides the download; the earlier comparison
                     // only filters out past due dates.
-                    if (dataExtracao.Replace(" ", "").Equals(v)) //verifica se a data de vencimento da fatura é igual  a data do banco.
+                    if (dataExtracao.Replace(" ", "").Equals(dataPagamento)) //verifica se a data de vencimento da fatura é igual  a data do banco.
                     {
 
                         Thread.Sleep(3000);
@@ -390,14 +390,13 @@ public class VivolayoutnovoTest
     }
 
     /// <summary>
-    /// Returns the second space-separated token; a text without a space makes dd[1] throw
+    /// Returns the second space-separated token; a text without a space makes partes[1] throw
     /// IndexOutOfRangeException.
     /// </summary>
     public string extractData(string texto)
     {
-        var dd = texto.Split(' ');
-        var data = dd[1].Trim();
-        return data;
+        var partes = texto.Split(' ');
+        return partes[1].Trim();
     }
 
 

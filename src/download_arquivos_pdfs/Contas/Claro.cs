@@ -194,18 +194,18 @@ namespace download_arquivos_pdfs.Contas
 
                 foreach (IWebElement items in itensElem)
                 {
-                    ReadOnlyCollection<IWebElement> itemTRs = items.FindElements(By.TagName("td"));
-                    foreach (IWebElement itemTr in itemTRs)
+                    ReadOnlyCollection<IWebElement> itemTDs = items.FindElements(By.TagName("td"));
+                    foreach (IWebElement itemTd in itemTDs)
                     {
-                        ReadOnlyCollection<IWebElement> tags = itemTr.FindElements(By.TagName("input"));
+                        ReadOnlyCollection<IWebElement> tags = itemTd.FindElements(By.TagName("input"));
 
                         if (tags != null)
                         {
-                            if (itemTr.GetAttribute("innerHTML").Contains("/webbow/images/bot_ok.gif"))
+                            if (itemTd.GetAttribute("innerHTML").Contains("/webbow/images/bot_ok.gif"))
                             {
                                 Thread.Sleep(2000);
                                 inicioDownload = DateTime.Now;
-                                itemTr.FindElement(By.TagName("input")).Click();
+                                itemTd.FindElement(By.TagName("input")).Click();
                                 Thread.Sleep(8000);
                                 log.txtLog("Item: " + itemDt + " | Download realizado com sucesso | " + DateTime.Now);
                                 renameRecentFile(cnpjCliente, dataDownload.Replace("/", "_"));
@@ -263,18 +263,18 @@ namespace download_arquivos_pdfs.Contas
 
                         foreach (IWebElement items in itensElem)
                         {
-                            ReadOnlyCollection<IWebElement> itemTRs = items.FindElements(By.TagName("td"));
-                            foreach (IWebElement itemTr in itemTRs)
+                            ReadOnlyCollection<IWebElement> itemTDs = items.FindElements(By.TagName("td"));
+                            foreach (IWebElement itemTd in itemTDs)
                             {
-                                ReadOnlyCollection<IWebElement> tags = itemTr.FindElements(By.TagName("input"));
+                                ReadOnlyCollection<IWebElement> tags = itemTd.FindElements(By.TagName("input"));
 
                                 if (tags != null)
                                 {
-                                    if (itemTr.GetAttribute("innerHTML").Contains("/webbow/images/bot_ok.gif"))
+                                    if (itemTd.GetAttribute("innerHTML").Contains("/webbow/images/bot_ok.gif"))
                                     {
                                         Thread.Sleep(2000);
                                         inicioDownload = DateTime.Now;
-                                        itemTr.FindElement(By.TagName("input")).Click();
+                                        itemTd.FindElement(By.TagName("input")).Click();
                                         Thread.Sleep(8000);
                                         log.txtLog("Item: " + itemDt + " | Download realizado com sucesso | " + DateTime.Now);
                                         renameRecentFile(cnpjCliente, dtFormat.Replace("/", "_"));

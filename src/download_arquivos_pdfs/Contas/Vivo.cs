@@ -291,8 +291,8 @@ namespace download_arquivos_pdfs.Contas
                             {
                                 if (!(row.Text.Contains("Mês") && row.Text.Contains("Vencimento") && row.Text.Contains("Situação")) || !row.Text.Contains("Valor"))
                             {
-                                    int counthifen = row.Text.Count(x => x == '/');
-                                    if (counthifen == 3)
+                                    int countBarras = row.Text.Count(x => x == '/');
+                                    if (countBarras == 3)
                                     {
                                         data_busca = extractData(row.Text);
                                         if (dt.ToString("dd/MM/yyyy").Equals(data_busca))
@@ -348,9 +348,8 @@ namespace download_arquivos_pdfs.Contas
 
         public string extractData(string texto)
         {
-            string[] countTexto = texto.Split(' ');
-            string tts = countTexto[1].Trim();
-            return tts;
+            string[] partes = texto.Split(' ');
+            return partes[1].Trim();
         }      
 
         public bool buscaElemento(By by)
