@@ -58,7 +58,8 @@ namespace download_arquivos_pdfs.Contas
 
                     if (nomeOperadora.ToUpper().Contains("VIVO") && !dr["Status processo"].ToString().Equals("Processo concluido com sucesso"))
                     {
-                        newUrl = url.Replace("chaveCnpj", login.Replace(@"/", "").Replace(".", "").Replace("-", ""));
+                        string cnpjCliente = login.Replace(@"/", "").Replace(".", "").Replace("-", "");
+                        newUrl = url.Replace("chaveCnpj", cnpjCliente);
 
                         if (!String.IsNullOrEmpty(unidadeConsumidora) && !String.IsNullOrEmpty(data))
                         {
@@ -175,12 +176,12 @@ namespace download_arquivos_pdfs.Contas
 
                                 if (Convert.ToInt16(coleta) == 0)
                                 {                                    
-                                    downloadByData(driver, data.Replace("00:00:00", ""), js, idVariavel2, login.Replace(@"/", "").Replace(".", "").Replace("-", ""));
+                                    downloadByData(driver, data.Replace("00:00:00", ""), js, idVariavel2, cnpjCliente);
                                 }
 
                                 if (Convert.ToInt16(coleta) == 1)
                                 {                                  
-                                    downloadTotalPdfs(driver, js, Convert.ToDateTime(dtaInit.Replace("00:00:00", "")), Convert.ToDateTime(dtaFim.Replace("00:00:00", "")), idVariavel2, login.Replace(@"/", "").Replace(".", "").Replace("-", ""));
+                                    downloadTotalPdfs(driver, js, Convert.ToDateTime(dtaInit.Replace("00:00:00", "")), Convert.ToDateTime(dtaFim.Replace("00:00:00", "")), idVariavel2, cnpjCliente);
                                 }
 
                                 Thread.Sleep(2000);
